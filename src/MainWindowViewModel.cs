@@ -218,7 +218,7 @@ namespace SolviRel
                     {
                         log.Info("netsh interface portproxy show all:" + r);
                     });
-                }, TaskScheduler.FromCurrentSynchronizationContext(), connectCommandCancelTokenSource.Token);
+                }, TaskScheduler.FromCurrentSynchronizationContext(), CancellationToken.None);
             });
         }
 
