@@ -267,6 +267,7 @@ namespace SolviRel
             // A new token source per attempt, so cancelling one attempt does not affect the next
             // one.
             connectCommandCancelTokenSource = new CancellationTokenSource();
+            var cancelToken = connectCommandCancelTokenSource.Token;
 
             // Runs on the UI synchronization context, so property setters and message windows are
             // on the dispatcher thread.
@@ -329,9 +330,9 @@ namespace SolviRel
                     return;
                 }
 
-                // Forwarding and reporting happen only when the emulator is connected and the game
-                // package is in focus.
-                if (!breakTask)
+                // Forwarding and reporting happen only when the emulator is connected, the game
+                // package is in focus and the attempt was not cancelled meanwhile.
+                if (!breakTask && !cancelToken.IsCancellationRequested)
                 {
                     //3.启动adb命令设置端口转发
                     ExternalHelper.StartExternalCommand(".\\adb.exe", string.Format("forward tcp:{0} tcp:8453", port), null);
@@ -348,11 +349,23 @@ namespace SolviRel
 
                     ExternalCommandIsRunning = false;
                 }
-            }, TaskScheduler.FromCurrentSynchronizationContext(), connectCommandCancelTokenSource.Token);
+            }, TaskScheduler.FromCurrentSynchronizationContext(), cancelToken);
         }
 
         private void RespCallback(IAsyncResult asyncResult)
         {
+            // Ends the request and closes the response, so the connection is released.
+            try
+            {
+                ((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult).Close();
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
+            }
         }
     }
 }
